@@ -1,0 +1,7 @@
+namespace EthernetLoggerCLI.GUIElements.Menu
+{
+    public class CommandMenuElement
+    {
+        public CommandMenuElement() { }
+    }
+}
