@@ -64,7 +64,7 @@ namespace EthernetLoggerCLI
                 }
                 catch
                 {
-                    MessageLogger.Log("", "Could not open Explorer", MessageType.Error);
+                    MessageLogger.Log("", "Could not open Explorer", MessageType.ERROR);
                 }
             }
             return true;
@@ -79,7 +79,7 @@ namespace EthernetLoggerCLI
                 }
                 catch
                 {
-                    MessageLogger.Log("", "Could not open Explorer", MessageType.Error);
+                    MessageLogger.Log("", "Could not open Explorer", MessageType.ERROR);
                 }
 
             }

@@ -162,7 +162,7 @@ namespace EthernetLoggerCLI
                 {
                     if (!exceptionOccured)
                     {
-                        MessageLogger.Log("", "Refresh console exceoption.\r\nMessage: " + e.Message + "\r\nStack Trace: " + e.StackTrace, MessageType.Error);
+                        MessageLogger.Log("", "Refresh console exceoption.\r\nMessage: " + e.Message + "\r\nStack Trace: " + e.StackTrace, MessageType.ERROR);
                         Thread.Sleep(1000);
                         exceptionOccured = true;
                     }
@@ -250,17 +250,17 @@ namespace EthernetLoggerCLI
             switch (ProgramHealthLevel)
             {
                 case HealthLevel.OK:
-                    if (message.Type == MessageType.Warning)
+                    if (message.Type == MessageType.WARNING)
                     {
                         ProgramHealthLevel = HealthLevel.WARNING;
                     }
-                    else if (message.Type == MessageType.Error)
+                    else if (message.Type == MessageType.ERROR)
                     {
                         ProgramHealthLevel = HealthLevel.ERROR;
                     }
                     break;
                 case HealthLevel.WARNING:
-                    if (message.Type == MessageType.Error)
+                    if (message.Type == MessageType.ERROR)
                     {
                         ProgramHealthLevel = HealthLevel.ERROR;
                     }

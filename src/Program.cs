@@ -29,7 +29,7 @@ namespace EthernetLoggerCLI
                 }
                 catch (Exception e)
                 {
-                    MessageLogger.Log("", "Main Loop Exception\r\nMessage: " + e.Message + "\r\nStack Trace: " + e.StackTrace, MessageType.Error);
+                    MessageLogger.Log("", "Main Loop Exception\r\nMessage: " + e.Message + "\r\nStack Trace: " + e.StackTrace, MessageType.ERROR);
                     Thread.Sleep(1000);
                     // Signals the close event so the wait below returns and cleanup runs.
                     CloseProgram();

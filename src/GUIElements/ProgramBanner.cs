@@ -1,7 +1,7 @@
 using Spectre.Console;
 using LoggerEngine;
-using SelreBex.DataInterpretation;
-using SelreBex.Logging;
+using GeneSys.DataInterpretation;
+using GeneSys.Logging;
 
 namespace EthernetLoggerCLI.GUIElements
 {
@@ -21,9 +21,8 @@ namespace EthernetLoggerCLI.GUIElements
 
         public ProgramBanner(MainFrame _mainFrame) : base(_mainFrame)
         {
-            // The name is only set for the SelreBexStudio application type. For any other type it
-            // stays empty.
-            if (_mainFrame.LoggerEngine.Enviroment.Application == SelreBex.ApplicationType.SelreBexStudio)
+            // The name is only set for the CLI application type. For any other type it stays empty.
+            if (_mainFrame.LoggerEngine.Enviroment.Application == GeneSys.ApplicationType.CLI)
             {
                 ProgramName = "ADMA Data Logger CLI";
             }
@@ -39,9 +38,9 @@ namespace EthernetLoggerCLI.GUIElements
             Console.SetCursorPosition(0, StartPositionHeight);
 
             // ToString(3) shows only the major, minor and build parts of the version.
-            Rule rule = new Rule($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{ProgramName} V{ProgramVersion.ToString(3)}[/]");
+            Rule rule = new Rule($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{ProgramName} V{ProgramVersion.ToString(3)}[/]");
             rule.Justification = Justify.Center;
-            rule.Style = Style.Parse(SelreBexColors.HexMidBlue + " on " + SelreBexColors.HexBlack);
+            rule.Style = Style.Parse(GeneSysColors.HexMidBlue + " on " + GeneSysColors.HexBlack);
             AnsiConsole.Write(rule);
 
             drawRecordState(AvailableWidth);
@@ -53,7 +52,7 @@ namespace EthernetLoggerCLI.GUIElements
 
         private void drawRecordState(int AvailableWidth)
         {
-            string textStart = $"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack} underline]Record State:[/][{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}] [/]";
+            string textStart = $"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack} underline]Record State:[/][{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}] [/]";
             string textEnd = string.Empty;
 
             //No path set.
@@ -64,11 +63,11 @@ namespace EthernetLoggerCLI.GUIElements
                 // text blink.
                 if (GUIHelper.Impulse1000ms)
                 {
-                    color = $"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]";
+                    color = $"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]";
                 }
                 else
                 {
-                    color = "[black on " + SelreBexColors.HexRed + "]";
+                    color = "[black on " + GeneSysColors.HexRed + "]";
                 }
 
                 textEnd = color + "Base Path not set!!![/]";
@@ -78,11 +77,11 @@ namespace EthernetLoggerCLI.GUIElements
                 string color = string.Empty;
                 if (GUIHelper.Impulse1000ms)
                 {
-                    color = $"[{SelreBexColors.HexLime} on {SelreBexColors.HexBlack}]";
+                    color = $"[{GeneSysColors.HexLime} on {GeneSysColors.HexBlack}]";
                 }
                 else
                 {
-                    color = $"[{SelreBexColors.HexBlack} on {SelreBexColors.HexLime}]";
+                    color = $"[{GeneSysColors.HexBlack} on {GeneSysColors.HexLime}]";
                 }
                 textEnd = color + "RECORDING[/]";
             }
@@ -91,11 +90,11 @@ namespace EthernetLoggerCLI.GUIElements
                 string color = string.Empty;
                 if (GUIHelper.Impulse1000ms)
                 {
-                    color = $"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]";
+                    color = $"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]";
                 }
                 else
                 {
-                    color = $"[{SelreBexColors.HexBlack} on {SelreBexColors.HexRed}]";
+                    color = $"[{GeneSysColors.HexBlack} on {GeneSysColors.HexRed}]";
                 }
 
                 textEnd = color + "DISABLED[/]";
@@ -123,19 +122,19 @@ namespace EthernetLoggerCLI.GUIElements
                 case HealthLevel.OK:
                     // The spaces after the label differ per state ("OK", "WARNING", "ERROR") so
                     // the value ends at the same column.
-                    AnsiConsole.Write(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack} underline]Program State:[/][{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]    [/][{SelreBexColors.HexLime} on {SelreBexColors.HexBlack}]OK[/]"));
+                    AnsiConsole.Write(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack} underline]Program State:[/][{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]    [/][{GeneSysColors.HexLime} on {GeneSysColors.HexBlack}]OK[/]"));
                     break;
                 case HealthLevel.WARNING:
-                    AnsiConsole.Write(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack} underline]Program State:[/][{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}] [/][{SelreBexColors.HexOrange} on {SelreBexColors.HexBlack}]WARNING[/]"));
+                    AnsiConsole.Write(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack} underline]Program State:[/][{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}] [/][{GeneSysColors.HexOrange} on {GeneSysColors.HexBlack}]WARNING[/]"));
                     break;
                 case HealthLevel.ERROR:
                     if (GUIHelper.Impulse1000ms)
                     {
-                        AnsiConsole.Write(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack} underline]Program State:[/][{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]  [/][{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]ERROR[/]"));
+                        AnsiConsole.Write(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack} underline]Program State:[/][{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]  [/][{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]ERROR[/]"));
                     }
                     else
                     {
-                        AnsiConsole.Write(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack} underline]Program State:[/][{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]  [/][{SelreBexColors.HexBlack} on {SelreBexColors.HexRed}]ERROR[/]"));
+                        AnsiConsole.Write(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack} underline]Program State:[/][{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]  [/][{GeneSysColors.HexBlack} on {GeneSysColors.HexRed}]ERROR[/]"));
                     }
                     break;
             }
@@ -145,21 +144,21 @@ namespace EthernetLoggerCLI.GUIElements
 
         private void drawBasePath(int AvailableWidth)
         {
-            AnsiConsole.Write(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack} underline]Base Path:[/][{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]    [/]"));
+            AnsiConsole.Write(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack} underline]Base Path:[/][{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]    [/]"));
 
             // Only the text of the first segment Spectre produces is shown, so the styles set here
             // are not what colours the output. A null path is shown as empty.
             var col = new TextPath(_daqOperations.RecorderOperations.GlobalFilePathConfiguration.BasePath ?? "")
             {
-                RootStyle = new Style(SelreBexColors.ColorLightBlue, SelreBexColors.ColorBlack),
-                SeparatorStyle = new Style(SelreBexColors.ColorLightBlue, SelreBexColors.ColorBlack),
-                StemStyle = new Style(SelreBexColors.ColorLightBlue, SelreBexColors.ColorBlack),
-                LeafStyle = new Style(SelreBexColors.ColorLightBlue, SelreBexColors.ColorBlack),
+                RootStyle = new Style(GeneSysColors.ColorLightBlue, GeneSysColors.ColorBlack),
+                SeparatorStyle = new Style(GeneSysColors.ColorLightBlue, GeneSysColors.ColorBlack),
+                StemStyle = new Style(GeneSysColors.ColorLightBlue, GeneSysColors.ColorBlack),
+                LeafStyle = new Style(GeneSysColors.ColorLightBlue, GeneSysColors.ColorBlack),
             }.GetSegments(AnsiConsole.Console).ToList()[0].Text;
 
             // Pads the path with spaces to the end of the row so it overwrites the previous
             // contents.
-            AnsiConsole.Write(new Markup(GUIHelper.GenerateTextWithSpaces(col, AvailableWidth - Console.CursorLeft, Justify.Left), new Style(SelreBexColors.ColorLightBlue, SelreBexColors.ColorBlack)));
+            AnsiConsole.Write(new Markup(GUIHelper.GenerateTextWithSpaces(col, AvailableWidth - Console.CursorLeft, Justify.Left), new Style(GeneSysColors.ColorLightBlue, GeneSysColors.ColorBlack)));
         }
     }
 }

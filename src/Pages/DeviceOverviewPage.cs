@@ -1,8 +1,8 @@
 using EthernetLoggerCLI.GUIElements;
 using EthernetLoggerCLI.GUIElements.Menu;
 using EthernetLoggerCLI.ViewModels;
-using SelreBex;
-using SelreBex.Logging;
+using GeneSys;
+using GeneSys.Logging;
 using LoggerEngine;
 using LoggerEngine.DAQCore;
 using LoggerEngine.DAQCore.Devices;
@@ -180,13 +180,13 @@ namespace EthernetLoggerCLI.Pages
 
             Console.SetCursorPosition(0, StartPositionHeight);
 
-            Rule header = new Rule($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]ADMA overview table[/]") { Style = SelreBexColors.HexMidBlue + " on " + SelreBexColors.HexBlack }.Centered();
+            Rule header = new Rule($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]ADMA overview table[/]") { Style = GeneSysColors.HexMidBlue + " on " + GeneSysColors.HexBlack }.Centered();
             AnsiConsole.Write(header);
 
             Table table = new ();
             Dictionary<AdmaViewModel, TableColumn> deviceColumnDictionary = new ();
 
-            TableColumn firstColumn = new ($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{new string(' ', COLUMN_DESCRIPTION_WIDTH)}[/]")
+            TableColumn firstColumn = new ($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{new string(' ', COLUMN_DESCRIPTION_WIDTH)}[/]")
             {
                 Width = COLUMN_DESCRIPTION_WIDTH,
                 Alignment = Justify.Right,
@@ -210,12 +210,12 @@ namespace EthernetLoggerCLI.Pages
                         _spinnerIndex = (_spinnerIndex + 1) % Spinner.Known.SimpleDots.Frames.Count;
                         _spinnerTime = DateTime.Now;
                     }
-                    markup = new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]" + GUIHelper.GenerateTextWithSpaces("Loading " + spinnerFrame, COLUMN_DEVICE_WIDTH, Justify.Center) + "[/]");
+                    markup = new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]" + GUIHelper.GenerateTextWithSpaces("Loading " + spinnerFrame, COLUMN_DEVICE_WIDTH, Justify.Center) + "[/]");
                     fillRowsEmptyData(vm);
                 }
                 else if (vm.SettingsLoaded)
                 {
-                    markup = new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]" + GUIHelper.GenerateTextWithSpaces(vm.ADMAType ?? "", COLUMN_DEVICE_WIDTH, Justify.Center) + "[/]");
+                    markup = new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]" + GUIHelper.GenerateTextWithSpaces(vm.ADMAType ?? "", COLUMN_DEVICE_WIDTH, Justify.Center) + "[/]");
                     fillRowsData(vm);
                 }
                 else
@@ -240,7 +240,7 @@ namespace EthernetLoggerCLI.Pages
             table.AddColumns([.. deviceColumnDictionary.Values]);
             table.Alignment = Justify.Left;
             table.Border = TableBorder.MinimalDoubleHead;
-            table.BorderStyle = SelreBexColors.HexMidBlue + " on " + SelreBexColors.HexBlack;
+            table.BorderStyle = GeneSysColors.HexMidBlue + " on " + GeneSysColors.HexBlack;
 
             // Rows left for the scrollable part: the remaining height minus four reserved lines
             // minus the fixed rows. For example, StopPositionHeight 40 with the cursor at 2 gives
@@ -338,7 +338,7 @@ namespace EthernetLoggerCLI.Pages
             // bottom.
             if ((int)_rowBegin > _firstConstantRows.Count || (int)_rowEnd < rowEndDefinedValue)
             {
-                AnsiConsole.Write(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]↓↑[/]"));
+                AnsiConsole.Write(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]↓↑[/]"));
                 GUIHelper.LineFillUp(AvailableWidth - Console.CursorLeft, true);
             }
             else
@@ -368,7 +368,7 @@ namespace EthernetLoggerCLI.Pages
                 // not throw, and the row is labelled as undefined.
                 if (!_rowHeaders.ContainsKey(rows))
                 {
-                    _allRows[rows].Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]NOT DEFINED![/]"));
+                    _allRows[rows].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]NOT DEFINED![/]"));
                     continue;
                 }
                 if (_underlinedRowHeaders.Contains(rows))
@@ -376,14 +376,14 @@ namespace EthernetLoggerCLI.Pages
                     // The padding goes in a separate non-underlined span, so the underline covers
                     // only the header text. For example, "State Info" has 10 characters, which
                     // leaves 20 - 10 = 10 leading spaces.
-                    _allRows[rows].Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                    _allRows[rows].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                         string.Empty, 
                         COLUMN_DESCRIPTION_WIDTH - _rowHeaders[rows].Length, 
                         Justify.Right)}[/]" +
-                        $"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack} underline]{_rowHeaders[rows]}[/]"));
+                        $"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack} underline]{_rowHeaders[rows]}[/]"));
                     continue;
                 }
-                _allRows[rows].Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[rows].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     _rowHeaders[rows], 
                     COLUMN_DESCRIPTION_WIDTH, 
                     Justify.Right)}[/]"));
@@ -416,7 +416,7 @@ namespace EthernetLoggerCLI.Pages
                     // state.
                     if (rows == RowValues.IP)
                     {
-                        _allRows[rows].Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                        _allRows[rows].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                             admaVM.DefaultIP.ToString(), 
                             COLUMN_DEVICE_WIDTH, 
                             Justify.Center)}[/]"));
@@ -424,7 +424,7 @@ namespace EthernetLoggerCLI.Pages
                     }
                     if (rows == RowValues.PackageCounterHeader)
                     {
-                        _allRows[rows].Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                        _allRows[rows].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                             "Received/Written",
                             COLUMN_DEVICE_WIDTH,
                             Justify.Center)}[/]"));
@@ -433,7 +433,7 @@ namespace EthernetLoggerCLI.Pages
                    
                     if (_underlinedRowHeaders.Contains(rows))
                     {
-                        _allRows[rows].Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                        _allRows[rows].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                         string.Empty,
                         COLUMN_DEVICE_WIDTH,
                         Justify.Center)}[/]"));
@@ -452,25 +452,25 @@ namespace EthernetLoggerCLI.Pages
         private void fillRowsData(AdmaViewModel admaVM)
         {
             List<IRenderable> _allRowsIP = _allRows[RowValues.IP];
-            _allRowsIP.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsIP.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 $"{admaVM.DefaultIP}", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
             List<IRenderable> _allRowsSerialNumber = _allRows[RowValues.SerialNumber];
-            _allRowsSerialNumber.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsSerialNumber.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 admaVM.ADMASerialNumber, 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
             List<IRenderable> _allRowsAlias = _allRows[RowValues.Alias];
-            _allRowsAlias.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsAlias.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 admaVM.Alias, 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
             List<IRenderable> _allRowsADMAStateHeader = _allRows[RowValues.ADMAStateHeader];
-            _allRowsADMAStateHeader.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsADMAStateHeader.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 string.Empty, 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
@@ -479,13 +479,13 @@ namespace EthernetLoggerCLI.Pages
             _allRowsTimeAdjusted.Add(generateTimeAdjusted(admaVM.TimeAdjusted));
 
             List<IRenderable> _allRowsTimeSinceInit = _allRows[RowValues.TimeSinceInit];
-            _allRowsTimeSinceInit.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsTimeSinceInit.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 $"{admaVM.TimeSinceInit}", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
             List<IRenderable> _allRowsADMACounter = _allRows[RowValues.ADMACounter];
-            _allRowsADMACounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsADMACounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 $"{admaVM.ADMASampleCounter}", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
@@ -495,33 +495,33 @@ namespace EthernetLoggerCLI.Pages
             _allRows[RowValues.GNSSMode].Add(generateGNSSMode(admaVM.GNSSSolution));
 
             List<IRenderable> _allRowsSats = _allRows[RowValues.Sats];
-            _allRowsSats.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsSats.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 $"{admaVM.SatsUsed}/{admaVM.SatsVisible}", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
             List<IRenderable> _allRowsDualSats = _allRows[RowValues.DualSats];
-            _allRowsDualSats.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsDualSats.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 $"{admaVM.DualSatsUsed}/{admaVM.DualSatsVisible}", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
 
             List<IRenderable> _allRowsDAge = _allRows[RowValues.DAge];
-            _allRowsDAge.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsDAge.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 admaVM.DAGE.ToString(), 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
             List<IRenderable> _allRowsStandstill = _allRows[RowValues.Standstill];
-            _allRowsStandstill.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsStandstill.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 admaVM.Standstill.ToString(), 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
             _allRows[RowValues.KalmanFilterValues].Add(generateKalmanfilter(admaVM));
             List<IRenderable> _allRowsPackageCounterHeader = _allRows[RowValues.PackageCounterHeader];
-            _allRowsPackageCounterHeader.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsPackageCounterHeader.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 "Received/Written", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
@@ -531,7 +531,7 @@ namespace EthernetLoggerCLI.Pages
             if (admaVM.IsADMAnetUDPPortOccupied)
             {
                 List<IRenderable> _allRowsADMAnetPackageCounter = _allRows[RowValues.ADMAnetDataCounter];
-                _allRowsADMAnetPackageCounter.Add(new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsADMAnetPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                    "UDP Port already in use!",
                    COLUMN_DEVICE_WIDTH,
                    Justify.Center)}[/]"));
@@ -539,7 +539,7 @@ namespace EthernetLoggerCLI.Pages
             else
             {
                 List<IRenderable> _allRowsADMAnetPackageCounter = _allRows[RowValues.ADMAnetDataCounter];
-                _allRowsADMAnetPackageCounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsADMAnetPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountADMAnet}/{admaVM.PackageCountADMAnetWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -549,7 +549,7 @@ namespace EthernetLoggerCLI.Pages
             if (admaVM.IsAddOnBrakingUDPPortOccupied)
             {
                 List<IRenderable> _allRowsAddOnBrakingPackageCounter = _allRows[RowValues.AddOnBrakingDataCounter];
-                _allRowsAddOnBrakingPackageCounter.Add(new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsAddOnBrakingPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -557,7 +557,7 @@ namespace EthernetLoggerCLI.Pages
             else
             {
                 List<IRenderable> _allRowsAddOnBrakingPackageCounter = _allRows[RowValues.AddOnBrakingDataCounter];
-                _allRowsAddOnBrakingPackageCounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsAddOnBrakingPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnBraking}/{admaVM.PackageCountAddOnBrakingWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -566,7 +566,7 @@ namespace EthernetLoggerCLI.Pages
             if (admaVM.IsAddOnDeltaUDPPortOccupied)
             {
                 List<IRenderable> _allRowsDeltaPackageCounter = _allRows[RowValues.DeltaDataCounter];
-                _allRowsDeltaPackageCounter.Add(new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsDeltaPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -574,7 +574,7 @@ namespace EthernetLoggerCLI.Pages
             else
             {
                 List<IRenderable> _allRowsDeltaPackageCounter = _allRows[RowValues.DeltaDataCounter];
-                _allRowsDeltaPackageCounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsDeltaPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnDelta}/{admaVM.PackageCountAddOnDeltaWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -585,31 +585,31 @@ namespace EthernetLoggerCLI.Pages
             if (admaVM.IsAddOnDeltaMultiUDPPortOccupied)
             {
                 List<IRenderable> _allRowsDeltaTarget1PackageCounter = _allRows[RowValues.DeltaDataCounterTarget1];
-                _allRowsDeltaTarget1PackageCounter.Add(new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsDeltaTarget1PackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
                 List<IRenderable> _allRowsDeltaTarget2PackageCounter = _allRows[RowValues.DeltaDataCounterTarget2];
-                _allRowsDeltaTarget2PackageCounter.Add(new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsDeltaTarget2PackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
                 List<IRenderable> _allRowsDeltaTarget3PackageCounter = _allRows[RowValues.DeltaDataCounterTarget3];
-                _allRowsDeltaTarget3PackageCounter.Add(new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsDeltaTarget3PackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
                 List<IRenderable> _allRowsDeltaTarget4PackageCounter = _allRows[RowValues.DeltaDataCounterTarget4];
-                _allRowsDeltaTarget4PackageCounter.Add(new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsDeltaTarget4PackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
                 List<IRenderable> _allRowsDeltaTarget5PackageCounter = _allRows[RowValues.DeltaDataCounterTarget5];
-                _allRowsDeltaTarget5PackageCounter.Add(new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsDeltaTarget5PackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -617,31 +617,31 @@ namespace EthernetLoggerCLI.Pages
             else
             {
                 List<IRenderable> _allRowsDeltaTarget1PackageCounter = _allRows[RowValues.DeltaDataCounterTarget1];
-                _allRowsDeltaTarget1PackageCounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsDeltaTarget1PackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnDeltaTarget1}/{admaVM.PackageCountAddOnDeltaTarget1Written}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
                 List<IRenderable> _allRowsDeltaTarget2PackageCounter = _allRows[RowValues.DeltaDataCounterTarget2];
-                _allRowsDeltaTarget2PackageCounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsDeltaTarget2PackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnDeltaTarget2}/{admaVM.PackageCountAddOnDeltaTarget2Written}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
                 List<IRenderable> _allRowsDeltaTarget3PackageCounter = _allRows[RowValues.DeltaDataCounterTarget3];
-                _allRowsDeltaTarget3PackageCounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsDeltaTarget3PackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnDeltaTarget3}/{admaVM.PackageCountAddOnDeltaTarget3Written}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
                 List<IRenderable> _allRowsDeltaTarget4PackageCounter = _allRows[RowValues.DeltaDataCounterTarget4];
-                _allRowsDeltaTarget4PackageCounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsDeltaTarget4PackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnDeltaTarget4}/{admaVM.PackageCountAddOnDeltaTarget4Written}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
                 List<IRenderable> _allRowsDeltaTarget5PackageCounter = _allRows[RowValues.DeltaDataCounterTarget5];
-                _allRowsDeltaTarget5PackageCounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsDeltaTarget5PackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnDeltaTarget5}/{admaVM.PackageCountAddOnDeltaTarget5Written}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -651,7 +651,7 @@ namespace EthernetLoggerCLI.Pages
             if (admaVM.IsAddOnLatDevUDPPortOccupied)
             {
                 List<IRenderable> _allRowsLatDevPackageCounter = _allRows[RowValues.AddOnLatDevCounter];
-                _allRowsLatDevPackageCounter.Add(new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsLatDevPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -659,7 +659,7 @@ namespace EthernetLoggerCLI.Pages
             else
             {
                 List<IRenderable> _allRowsLatDevPackageCounter = _allRows[RowValues.AddOnLatDevCounter];
-                _allRowsLatDevPackageCounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsLatDevPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnLatDev}/{admaVM.PackageCountAddOnLatDevWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -668,7 +668,7 @@ namespace EthernetLoggerCLI.Pages
             if (admaVM.IsTargetDataUDPPortOccupied)
             {
                 List<IRenderable> _allRowsTargetDataPackageCounter = _allRows[RowValues.TargetDataCounter];
-                _allRowsTargetDataPackageCounter.Add(new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsTargetDataPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -676,7 +676,7 @@ namespace EthernetLoggerCLI.Pages
             else
             {
                 List<IRenderable> _allRowsTargetDataPackageCounter = _allRows[RowValues.TargetDataCounter];
-                _allRowsTargetDataPackageCounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsTargetDataPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountTargetData}/{admaVM.PackageCountTargetDataWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -685,7 +685,7 @@ namespace EthernetLoggerCLI.Pages
             if (admaVM.IsSRDataUDPPortOccupied)
             {
                 List<IRenderable> _allRowsSRDataPackageCounter = _allRows[RowValues.SRDataCounter];
-                _allRowsSRDataPackageCounter.Add(new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsSRDataPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -693,7 +693,7 @@ namespace EthernetLoggerCLI.Pages
             else
             {
                 List<IRenderable> _allRowsSRDataPackageCounter = _allRows[RowValues.SRDataCounter];
-                _allRowsSRDataPackageCounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsSRDataPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountSRData}/{admaVM.PackageCountSRDataWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -702,7 +702,7 @@ namespace EthernetLoggerCLI.Pages
             if (admaVM.IsGNSSRawDataUDPPortOccupied)
             {
                 List<IRenderable> _allRowsGNSSRawDataPackageCounter = _allRows[RowValues.GNSSRawDataCounter];
-                _allRowsGNSSRawDataPackageCounter.Add(new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsGNSSRawDataPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -710,7 +710,7 @@ namespace EthernetLoggerCLI.Pages
             else
             {
                 List<IRenderable> _allRowsGNSSRawDataPackageCounter = _allRows[RowValues.GNSSRawDataCounter];
-                _allRowsGNSSRawDataPackageCounter.Add(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRowsGNSSRawDataPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountGNSSRawData}/{admaVM.PackageCountGNSSRawDataWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -724,11 +724,11 @@ namespace EthernetLoggerCLI.Pages
             // Alternates colour with the 1000 ms impulse so the message blinks.
             if (GUIHelper.Impulse1000ms)
             {
-                noDeviceText = new Markup("[red bold on " + SelreBexColors.HexBlack + "]No Devices configurated[/]");
+                noDeviceText = new Markup("[red bold on " + GeneSysColors.HexBlack + "]No Devices configurated[/]");
             }
             else
             {
-                noDeviceText = new Markup("[darkred bold on " + SelreBexColors.HexBlack + "]No Devices configurated[/]");
+                noDeviceText = new Markup("[darkred bold on " + GeneSysColors.HexBlack + "]No Devices configurated[/]");
             }
 
             // Centres the panel. The extra 2 covers the panel's left and right border characters.
@@ -764,12 +764,12 @@ namespace EthernetLoggerCLI.Pages
         {
             if (value)
             {
-                return new Markup($"[{SelreBexColors.HexLime} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                return new Markup($"[{GeneSysColors.HexLime} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                         "True", 
                         COLUMN_DEVICE_WIDTH, 
                         Justify.Center)}[/]");
             }
-            return new Markup($"[{SelreBexColors.HexOrange} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            return new Markup($"[{GeneSysColors.HexOrange} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                         "False", 
                         COLUMN_DEVICE_WIDTH, 
                         Justify.Center)}[/]");
@@ -784,29 +784,29 @@ namespace EthernetLoggerCLI.Pages
             switch (state)
             {
                 case HWState.NOT_AVAILABLE:
-                    return new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                    return new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                         "N/A", 
                         COLUMN_DEVICE_WIDTH, 
                         Justify.Center)}[/]");
                 case HWState.GO:
-                    return new Markup($"[{SelreBexColors.HexLime} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                    return new Markup($"[{GeneSysColors.HexLime} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                         "OK", 
                         COLUMN_DEVICE_WIDTH, 
                         Justify.Center)}[/]");
                 case HWState.WARNING:
-                    return new Markup($"[{SelreBexColors.HexBlack} on {SelreBexColors.HexOrange}]{GUIHelper.GenerateTextWithSpaces(
+                    return new Markup($"[{GeneSysColors.HexBlack} on {GeneSysColors.HexOrange}]{GUIHelper.GenerateTextWithSpaces(
                         "WARNING", 
                         COLUMN_DEVICE_WIDTH, 
                         Justify.Center)}[/]");
                 case HWState.ERROR:
                     if (GUIHelper.Impulse1000ms)
                     {
-                        return new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                        return new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                             "ERROR", 
                             COLUMN_DEVICE_WIDTH, 
                             Justify.Center)}[/]");
                     }
-                    return new Markup($"[{SelreBexColors.HexBlack} on {SelreBexColors.HexRed}]{GUIHelper.GenerateTextWithSpaces(
+                    return new Markup($"[{GeneSysColors.HexBlack} on {GeneSysColors.HexRed}]{GUIHelper.GenerateTextWithSpaces(
                         "ERROR", 
                         COLUMN_DEVICE_WIDTH, 
                         Justify.Center)}[/]");
@@ -822,17 +822,17 @@ namespace EthernetLoggerCLI.Pages
             switch (solution)
             {
                 case GNSSSolution.SingleFixed:
-                    return new Markup($"[{SelreBexColors.HexOrange} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                    return new Markup($"[{GeneSysColors.HexOrange} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                         "GNSS", 
                         COLUMN_DEVICE_WIDTH, 
                         Justify.Center)}[/]");
                 case GNSSSolution.DifferentialFixed:
-                    return new Markup($"[{SelreBexColors.HexLime} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                    return new Markup($"[{GeneSysColors.HexLime} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                         "DGNSS", 
                         COLUMN_DEVICE_WIDTH, 
                         Justify.Center)}[/]");
                 case GNSSSolution.RealTimeFixed:
-                    return new Markup($"[{SelreBexColors.HexLime} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                    return new Markup($"[{GeneSysColors.HexLime} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                         "RTK", 
                         COLUMN_DEVICE_WIDTH, 
                         Justify.Center)}[/]");
@@ -841,12 +841,12 @@ namespace EthernetLoggerCLI.Pages
                 default:
                     if (GUIHelper.Impulse1000ms)
                     {
-                        return new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                        return new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                             "No GNSS", 
                             COLUMN_DEVICE_WIDTH, 
                             Justify.Center)}[/]");
                     }
-                    return new Markup($"[{SelreBexColors.HexBlack} on {SelreBexColors.HexRed}]{GUIHelper.GenerateTextWithSpaces(
+                    return new Markup($"[{GeneSysColors.HexBlack} on {GeneSysColors.HexRed}]{GUIHelper.GenerateTextWithSpaces(
                         "No GNSS", 
                         COLUMN_DEVICE_WIDTH, 
                         Justify.Center)}[/]");
@@ -857,12 +857,12 @@ namespace EthernetLoggerCLI.Pages
         {
             if (GUIHelper.Impulse1000ms)
             {
-                return new Markup($"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                return new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                         "Settings not Loaded", 
                         COLUMN_DEVICE_WIDTH, 
                         Justify.Center)}[/]");
             }
-            return new Markup($"[{SelreBexColors.HexBlack} on {SelreBexColors.HexRed}]{GUIHelper.GenerateTextWithSpaces(
+            return new Markup($"[{GeneSysColors.HexBlack} on {GeneSysColors.HexRed}]{GUIHelper.GenerateTextWithSpaces(
                         "Settings not Loaded", 
                         COLUMN_DEVICE_WIDTH, 
                         Justify.Center)}[/]");
@@ -899,21 +899,21 @@ namespace EthernetLoggerCLI.Pages
             {
                 // The format "  0" prints two literal spaces and then the value rounded to a whole
                 // number, so values of 100 or more make the cell one character wider.
-                return $"[{SelreBexColors.HexRed} on {SelreBexColors.HexBlack}]{new string(' ', preSpaces)}{kalmanValue:  0}%{new string(' ', postSpaces)}[/]";
+                return $"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{new string(' ', preSpaces)}{kalmanValue:  0}%{new string(' ', postSpaces)}[/]";
             }
             else if (kalmanValue > 0 && kalmanValue <= 99.9)
             {
-                return $"[{SelreBexColors.HexOrange} on {SelreBexColors.HexBlack}]{new string(' ', preSpaces)}{kalmanValue:  0}%{new string(' ', postSpaces)}[/]";
+                return $"[{GeneSysColors.HexOrange} on {GeneSysColors.HexBlack}]{new string(' ', preSpaces)}{kalmanValue:  0}%{new string(' ', postSpaces)}[/]";
             }
             else if (kalmanValue > 99.9)
             {
-                return $"[{SelreBexColors.HexLime} on {SelreBexColors.HexBlack}]{new string(' ', preSpaces)}{kalmanValue:  0}%{new string(' ', postSpaces)}[/]";
+                return $"[{GeneSysColors.HexLime} on {GeneSysColors.HexBlack}]{new string(' ', preSpaces)}{kalmanValue:  0}%{new string(' ', postSpaces)}[/]";
             }
             return " ?";
         }
         private Panel generateDash()
         {
-            return new Panel(new Markup($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            return new Panel(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 "-", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"))

@@ -1,8 +1,8 @@
-using SelreBex.Logging;
+using GeneSys.Logging;
 using EthernetLoggerCLI.GUIElements;
 using Spectre.Console;
 using EthernetLoggerCLI.GUIElements.Menu;
-using SelreBex.Base;
+using GeneSys.Base;
 
 namespace EthernetLoggerCLI.Pages
 {
@@ -91,8 +91,8 @@ namespace EthernetLoggerCLI.Pages
 
         private void drawHeader(int availableWidth)
         {
-            Rule rule = new Rule($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]Program Log[/]");
-            rule.Style = Style.Parse(SelreBexColors.HexMidBlue + " on " + SelreBexColors.HexBlack);
+            Rule rule = new Rule($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]Program Log[/]");
+            rule.Style = Style.Parse(GeneSysColors.HexMidBlue + " on " + GeneSysColors.HexBlack);
             rule.Centered();
 
             AnsiConsole.Write(rule);
@@ -146,12 +146,12 @@ namespace EthernetLoggerCLI.Pages
 
                     if (firstIteration == false)
                     {
-                        logMessage = new Markup($"[{getMessageColorMarkUp(message.Type)} on {SelreBexColors.HexBlack}]{timeSender} {inputString}[/]");
+                        logMessage = new Markup($"[{getMessageColorMarkUp(message.Type)} on {GeneSysColors.HexBlack}]{timeSender} {inputString}[/]");
                         firstIteration = true;
                     }
                     else
                     {
-                        logMessage = new Markup($"[{getMessageColorMarkUp(message.Type)} on {SelreBexColors.HexBlack}]" + new String(' ', timeSender.Length - 1) + inputString + "[/]");
+                        logMessage = new Markup($"[{getMessageColorMarkUp(message.Type)} on {GeneSysColors.HexBlack}]" + new String(' ', timeSender.Length - 1) + inputString + "[/]");
                     }
 
                     totalAnzLines += logMessage.Lines;
@@ -196,17 +196,17 @@ namespace EthernetLoggerCLI.Pages
             switch (type)
             {
                 case MessageType.ERROR:
-                    return SelreBexColors.HexRed;
+                    return GeneSysColors.HexRed;
                 case MessageType.WARNING:
-                    return SelreBexColors.HexOrange;
+                    return GeneSysColors.HexOrange;
                 case MessageType.VERBOSE:
-                    return SelreBexColors.HexGray;
+                    return GeneSysColors.HexGray;
                 case MessageType.HIGHLIGHT:
-                    return SelreBexColors.HexDarkCyan;
+                    return GeneSysColors.HexDarkCyan;
                 case MessageType.DEBUG:
                 // DEBUG and any unknown type share the light blue colour.
                 default:
-                    return SelreBexColors.HexLightBlue;
+                    return GeneSysColors.HexLightBlue;
             }
         }
     }

@@ -83,11 +83,7 @@ namespace EthernetLoggerCLI.ViewModels
         public int SatsVisible => _currentADMANetASample?.Contains(3164) == true ? (int)_currentADMANetASample.GetChannel(3164).Value : 0;
         public int DualSatsUsed => _currentADMANetASample?.Contains(3165) == true ? (int)_currentADMANetASample.GetChannel(3165).Value : 0;
         public int DualSatsVisible => _currentADMANetASample?.Contains(3360) == true ? (int)_currentADMANetASample.GetChannel(3360).Value : 0;        
-        /// <summary>
-        /// The guard checks channel 2000 but the value read is channel 3162; if a sample has 2000
-        /// and not 3162 the read is not protected by this check.
-        /// </summary>
-        public int DAGE => _currentADMANetASample?.Contains(2000) == true ? (int)_currentADMANetASample.GetChannel(3162).Value : 0;
+        public int DAGE => _currentADMANetASample?.Contains(3162) == true ? (int)_currentADMANetASample.GetChannel(3162).Value : 0;
         /// <summary>
         /// The raw channel value is cast to int and then to the enum, so an unknown number yields
         /// an undefined GNSSSolution value rather than NONE.

@@ -17,7 +17,7 @@ namespace EthernetLoggerCLI.GUIElements.Menu
         {
             // The line is padded without a newline because this menu shares its row with the
             // ribbon.
-            AnsiConsole.Write(new Markup($"{_userText}[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}] {_mainFrame.Page.Name}[/]"));
+            AnsiConsole.Write(new Markup($"{_userText}[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}] {_mainFrame.Page.Name}[/]"));
             GUIHelper.LineFillUp(AvailableWidth - Console.GetCursorPosition().Item1, false);
         }
 

@@ -1,5 +1,5 @@
 using Spectre.Console;
-using SelreBex.Logging;
+using GeneSys.Logging;
 
 namespace EthernetLoggerCLI.GUIElements.Menu
 {
@@ -280,7 +280,7 @@ namespace EthernetLoggerCLI.GUIElements.Menu
                 new IPMenuPrompt(
                     _mainFrame, 
                     MenuPosition.ProgramMenu, 
-                    $"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]ADMA IP:[/]"), 
+                    $"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]ADMA IP:[/]"), 
                 ConsoleKey.F2));
             
             _programMenu.AddMenuItem(new SubMenuItem(
@@ -288,16 +288,16 @@ namespace EthernetLoggerCLI.GUIElements.Menu
                 new RemoveADMAMenu(
                     _mainFrame, 
                     MenuPosition.ProgramMenu, 
-                    $"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]Remove ADMA IP:[/]"), 
+                    $"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]Remove ADMA IP:[/]"), 
                 ConsoleKey.F3));
             
             _programMenu.AddMenuItem(new CommandItem("Load ADMA Cfg",() => { return _mainFrame.LoggerEngineCommands.LoadAllADMASettings(); }, ConsoleKey.F4));
             
-            _programMenu.AddMenuItem(new SubMenuItem("Change View", new ChangeView(_mainFrame, MenuPosition.ProgramMenu,$"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]Current Page:[/]"), ConsoleKey.F5));
+            _programMenu.AddMenuItem(new SubMenuItem("Change View", new ChangeView(_mainFrame, MenuPosition.ProgramMenu,$"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]Current Page:[/]"), ConsoleKey.F5));
 
             // The items that open folders are only added on Windows. On other systems F6 and F7
             // have no item.
-            if (_mainFrame.LoggerEngine.Enviroment.OperatingSystem == SelreBex.OSType.WIN)
+            if (_mainFrame.LoggerEngine.Enviroment.OperatingSystem == GeneSys.OSType.Windows)
             {
                 _programMenu.AddMenuItem(new CommandItem("Data Folder", () => { return _mainFrame.LoggerEngineCommands.OpenDataFolder(); }, ConsoleKey.F6));
                 _programMenu.AddMenuItem(new CommandItem("Program Cfg", () => { return _mainFrame.LoggerEngineCommands.OpenApplicationConfigurationFolder(); }, ConsoleKey.F7));
@@ -308,10 +308,10 @@ namespace EthernetLoggerCLI.GUIElements.Menu
 
         private void refreshBanner()
         {
-            Rule rule = new Rule($"[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}]{MenuTitle}[/]");
+            Rule rule = new Rule($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{MenuTitle}[/]");
             rule.Justification = Justify.Center;
             rule.Border = BoxBorder.Rounded;
-            rule.Style = Style.Parse(SelreBexColors.HexMidBlue + " on " + SelreBexColors.HexBlack);
+            rule.Style = Style.Parse(GeneSysColors.HexMidBlue + " on " + GeneSysColors.HexBlack);
 
             AnsiConsole.Write(rule);
         }

@@ -32,7 +32,7 @@ namespace EthernetLoggerCLI.GUIElements.Menu
                 {
                     _currentADMA = _admas.First();
                 }
-                AnsiConsole.Write(new Markup($"{_userText}[{SelreBexColors.HexLightBlue} on {SelreBexColors.HexBlack}] {_currentADMA.DefaultIP}[/]"));
+                AnsiConsole.Write(new Markup($"{_userText}[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}] {_currentADMA.DefaultIP}[/]"));
                 GUIHelper.LineFillUp(AvailableWidth - Console.GetCursorPosition().Item1, false);
             }
             else
@@ -128,9 +128,9 @@ namespace EthernetLoggerCLI.GUIElements.Menu
 
         private void DeviceOperations_DeviceRemoved(object? sender, DeviceRemovedEventArgs e)
         {
-            // Only Ethernet devices are tracked, and the cast below assumes that every Ethernet
-            // device is an AdmaDevice.
-            if (e.Device.DeviceType == SelreBex.DeviceType.Ethernet && _admas.Contains(e.Device))
+            // Only ADMA devices are tracked, and the cast below assumes that every ADMA device is
+            // an AdmaDevice.
+            if (e.Device.DeviceType == GeneSys.DeviceType.ADMA && _admas.Contains(e.Device))
             {
                 // The selection is cleared first so that Refresh and the arrow keys do not keep
                 // pointing at a removed device.
@@ -145,7 +145,7 @@ namespace EthernetLoggerCLI.GUIElements.Menu
         private void DeviceOperations_DeviceAdded(object? sender, DeviceAddedEventArgs e)
         {
             // The Contains check keeps duplicates out if the event fires twice.
-            if (e.Device.DeviceType == SelreBex.DeviceType.Ethernet && !_admas.Contains(e.Device))
+            if (e.Device.DeviceType == GeneSys.DeviceType.ADMA && !_admas.Contains(e.Device))
             {
                 _admas.Add((AdmaDevice)e.Device);
             }
