@@ -13,7 +13,7 @@ namespace LoggerEngine.DAQCore.DataWriting
 
         public StandardAsciiWriter(string path)
         {
-            _writer = new StreamWriter(path) { AutoFlush = true };
+            _writer = new StreamWriter(path);
         }
 
         public void WriteLine(string line)
@@ -61,7 +61,6 @@ namespace LoggerEngine.DAQCore.DataWriting.ADMA
                 return;
             }
             _file.Write(datagram);
-            _file.Flush();
             SampleCount++;
             switch ((GnssConstellation)datagram[0])
             {
