@@ -30,7 +30,7 @@ public class DeviceTests
             var pane = app.Pane;
             app.AddDevice("127.0.0.1");
             pane.Keys("F4");
-            string first = pane.WaitUntil(s => Cells(s, "Sync Lock").FirstOrDefault() == "True", "sync lock");
+            string first = pane.WaitUntil(s => Cells(s, "Sync Lock").FirstOrDefault() == "True" && Received(s, "GNSS Raw") > 0, "sync lock and data");
             Assert.Equal("OK", Cells(first, "ADMA HW State")[0]);
             Assert.Equal("OK", Cells(first, "GNSS HW State")[0]);
             Assert.Matches(@"^\d+/\d+$", Cells(first, "Sats used/vis")[0]);
@@ -63,7 +63,7 @@ public class DeviceTests
         using var app = new LoggerApp(devices: ["127.0.0.1", "127.0.0.2"]);
         app.Pane.Keys("F4");
         app.Pane.WaitFor("Loading");
-        string screen = app.Pane.WaitUntil(s => s.Split("ADMA-G").Length == 3, "both device types");
+        string screen = app.Pane.WaitUntil(s => s.Split("ADMA-G").Length == 3 && Cells(s, "GNSS Raw").ElementAtOrDefault(1) == "UDP Port already in use!", "both device types");
         Assert.Equal(["42-123", "17-001"], Cells(screen, "Serial Number"));
         Assert.Equal(["CarOne", "CarTwo"], Cells(screen, "Alias"));
         foreach (string row in new[] { "ADMAnet", "AddOn Braking", "Delta Target 5", "GNSS Raw" })
@@ -78,12 +78,11 @@ public class DeviceTests
         using var app = new LoggerApp(devices: ["127.0.0.3"]);
         var pane = app.Pane;
         pane.Keys("F4");
-        string screen = pane.WaitFor("Program State:  ERROR");
-        Assert.Contains("Settings not Loaded", screen);
+        pane.WaitUntil(s => s.Contains("Program State:  ERROR") && s.Contains("Settings not Loaded"), "the error");
         pane.Keys("F5");
         pane.WaitFor("Current Page:");
         pane.Keys("Down");
-        screen = pane.WaitFor("Program State:    OK");
+        string screen = pane.WaitFor("Program State:    OK");
         Assert.Contains("Settings of ADMA 127.0.0.3 not loaded", screen);
     }
 

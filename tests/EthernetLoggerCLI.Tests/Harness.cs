@@ -95,6 +95,10 @@ internal sealed class LoggerApp : IDisposable
         }
         Pane = new TmuxPane($"XDG_CONFIG_HOME='{ConfigHome}' dotnet '{Path.Combine(AppContext.BaseDirectory, "EthernetLoggerCLI.dll")}'", 140, height);
         Pane.WaitFor("Program State:", 20);
+        // The program is ready for keys once it has left its constructor, which starts the
+        // banner's blinking; a key during the constructor can break its first drawing.
+        string recordState = Pane.Screen(true).Split('\n')[1];
+        Pane.WaitUntil(_ => Pane.Screen(true).Split('\n')[1] != recordState, "the record state to blink");
     }
 
     /// <summary>Adds a device through F2 and waits for its column.</summary>
@@ -110,10 +114,6 @@ internal sealed class LoggerApp : IDisposable
     /// <summary>Quits with F8 and waits until the program has ended.</summary>
     public string Quit()
     {
-        // The program hooks up its quit event only after drawing its first frame; the banner's
-        // first blink comes after that.
-        string recordState = Pane.Screen(true).Split('\n')[1];
-        Pane.WaitUntil(_ => Pane.Screen(true).Split('\n')[1] != recordState, "the record state to blink");
         Pane.Keys("F8");
         return Pane.WaitFor("EXITED");
     }

@@ -94,9 +94,9 @@ public class ProgramTests
         File.WriteAllText(configFile, config.ToJsonString());
 
         using var again = new LoggerApp(configHome: configHome);
-        string screen = again.Pane.WaitFor("Record State: DISABLED");
+        string screen = again.Pane.WaitUntil(s => HasColumn(s, "127.0.0.1"), "the device column");
+        Assert.Contains("Record State: DISABLED", screen);
         Assert.Contains("Base Path:    " + basePath, screen);
-        Assert.True(HasColumn(screen, "127.0.0.1"));
     }
 
     [Fact]
@@ -144,9 +144,8 @@ public class ProgramTests
         pane.Keys("Up");
         pane.WaitFor("Current Page: Overview Page");
         pane.Keys("Down");
-        string screen = pane.WaitFor("Program Log");
+        string screen = pane.WaitUntil(s => s.Split('\n').LastOrDefault(l => l.Contains(']'), "").TrimEnd().EndsWith("Configuration saved to " + app.ConfigFile), "the newest message last");
         Assert.Contains("port 47107 of GnssRaw", screen);
-        Assert.EndsWith("Configuration saved to " + app.ConfigFile, screen.Split('\n').Last(l => l.Contains(']')).TrimEnd());
         pane.Keys("Enter");
         pane.WaitUntil(s => !s.Contains("Current Page:"), "the menu to close");
 

@@ -51,8 +51,8 @@ public class RecordingTests
         using var standIn = new StandIn("127.0.0.1");
         using var app = StartLoaded(basePath);
         app.Pane.Keys("F1");
-        string screen = app.Pane.WaitUntil(s => Written(s, "ADMAnet") > 0 && Written(s, "GNSS Raw") > 0 && Written(s, "Delta Target 5") > 0, "written counts");
-        Assert.Contains("(F1) Stop  Record", screen);
+        string screen = app.Pane.WaitUntil(s => Written(s, "ADMAnet") > 0 && Written(s, "GNSS Raw") > 0 && Written(s, "Delta Target 5") > 0
+            && s.Contains("(F1) Stop  Record"), "written counts");
         Assert.Contains("Record State: RECORDING", screen);
         Assert.Single(Directory.GetDirectories(basePath));
         app.Pane.WaitUntil(s => Written(s, "ADMAnet") > Written(screen, "ADMAnet"), "the written count to go on");
