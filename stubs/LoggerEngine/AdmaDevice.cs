@@ -26,6 +26,7 @@ using GeneSys.Logging;
 using LoggerEngine.DAQCore.DataReceiving;
 using LoggerEngine.DAQCore.DataWriting;
 using LoggerEngine.DAQCore.DataWriting.ADMA;
+using LoggerEngine.DAQCore.Devices.ADMA;
 using System.Buffers.Binary;
 using System.Collections.Concurrent;
 using System.Globalization;
@@ -462,9 +463,9 @@ namespace LoggerEngine.DAQCore.DataReceiving
     /// </summary>
     public class ReceivingState
     {
-        private readonly ConcurrentDictionary<(LoggerEngine.DAQCore.Devices.ADMA.ADMADataLinkID, uint), PackageCounter> _counters = new();
+        private readonly ConcurrentDictionary<(ADMADataLinkID, uint), PackageCounter> _counters = new();
 
-        public PackageCounter GetPackageCounter(LoggerEngine.DAQCore.Devices.ADMA.ADMADataLinkID id, uint key)
+        public PackageCounter GetPackageCounter(ADMADataLinkID id, uint key)
         {
             return _counters.GetOrAdd((id, key), _ => new PackageCounter());
         }
