@@ -160,8 +160,15 @@ namespace EthernetLoggerCLI.Pages
                 DrawNoDevice(AvailableWidth, StartPositionHeight, StopPositionHeight);
                 return;
             }
+            // Devices are added and removed on the input thread, so this frame draws a copy of the
+            // list.
+            List<AdmaViewModel> admaViewModels;
+            lock (_admaViewModels)
+            {
+                admaViewModels = [.. _admaViewModels];
+            }
             // The SR row is shown only while at least one device has received SR packets.
-            if (_admaViewModels.Any(a => a.PackageCountSRData > 0))
+            if (admaViewModels.Any(a => a.PackageCountSRData > 0))
             {
                 _hiddenRows.Remove(RowValues.SRDataCounter);
             }
@@ -196,7 +203,7 @@ namespace EthernetLoggerCLI.Pages
             // Drops the previous frame's device cells and keeps each row's description cell. The
             // loop below then appends exactly one cell per device.
             clearTableData();
-            foreach (AdmaViewModel vm in _admaViewModels)
+            foreach (AdmaViewModel vm in admaViewModels)
             {
                 Markup? markup = null;
                 if (vm.SettingsLoading)
@@ -931,7 +938,10 @@ namespace EthernetLoggerCLI.Pages
             if (_admaViewModels.Any(vm => vm.ADMA == e.Device))
             {
                 AdmaViewModel vm = _admaViewModels.First(vm => vm.ADMA == e.Device);
-                _admaViewModels.Remove(vm);
+                lock (_admaViewModels)
+                {
+                    _admaViewModels.Remove(vm);
+                }
                 vm.Dispose();
             }
         }
@@ -944,7 +954,10 @@ namespace EthernetLoggerCLI.Pages
             {
                 if (!_admaViewModels.Any(vm => vm.ADMA == e.Device))
                 {
-                    _admaViewModels.Add(new AdmaViewModel((AdmaDevice)e.Device));
+                    lock (_admaViewModels)
+                    {
+                        _admaViewModels.Add(new AdmaViewModel((AdmaDevice)e.Device));
+                    }
                 }
             }
         }

@@ -99,11 +99,11 @@ namespace LoggerEngine.DAQCore
             {
                 return;
             }
-            Recording = false;
             foreach (AdmaDevice device in _deviceOperations.GetADMADevices())
             {
                 device.StopRecording();
             }
+            Recording = false;
             MessageLogger.Log("Recorder", "Recording stopped", MessageType.HIGHLIGHT);
         }
     }

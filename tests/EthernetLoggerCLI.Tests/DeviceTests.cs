@@ -82,8 +82,7 @@ public class DeviceTests
         pane.Keys("F5");
         pane.WaitFor("Current Page:");
         pane.Keys("Down");
-        string screen = pane.WaitFor("Program State:    OK");
-        Assert.Contains("Settings of ADMA 127.0.0.3 not loaded", screen);
+        pane.WaitUntil(s => s.Contains("Program State:    OK") && s.Contains("Settings of ADMA 127.0.0.3 not loaded"), "the log and state OK");
     }
 
     [Fact]

@@ -68,7 +68,7 @@ public class ProgramTests
         pane.Keys("Enter");
         string screen = pane.WaitUntil(s => HasColumn(s, "127.0.0.1"), "the device column");
         Assert.Contains("Settings not Loaded", screen);
-        Assert.Contains("127.0.0.1", File.ReadAllText(app.ConfigFile));
+        pane.WaitUntil(_ => File.ReadAllText(app.ConfigFile).Contains("127.0.0.1"), "the configuration to be saved");
 
         app.AddDevice("127.0.0.2");
         screen = pane.Screen();
@@ -120,13 +120,13 @@ public class ProgramTests
         pane.WaitFor("Remove ADMA IP: 127.0.0.2");
         pane.Keys("Enter");
         pane.WaitUntil(s => !HasColumn(s, "127.0.0.2") && HasColumn(s, "127.0.0.1"), "the column of 127.0.0.2 to go");
-        Assert.DoesNotContain("127.0.0.2", File.ReadAllText(app.ConfigFile));
+        pane.WaitUntil(_ => !File.ReadAllText(app.ConfigFile).Contains("127.0.0.2"), "the configuration to be saved");
 
         pane.Keys("F3");
         pane.WaitFor("Remove ADMA IP: 127.0.0.1");
         pane.Keys("Enter");
         pane.WaitFor("No Devices configurated");
-        Assert.DoesNotContain("127.0.0.1", File.ReadAllText(app.ConfigFile));
+        pane.WaitUntil(_ => !File.ReadAllText(app.ConfigFile).Contains("127.0.0.1"), "the configuration to be saved");
     }
 
     [Fact]
@@ -150,8 +150,8 @@ public class ProgramTests
         pane.WaitUntil(s => !s.Contains("Current Page:"), "the menu to close");
 
         pane.Keys("Up", "Up", "Up", "Up", "Up");
-        screen = pane.WaitUntil(s => !s.Contains("GnssRaw"), "the log to scroll up");
-        Assert.Contains("ADMA device added", screen.Split('\n').First(l => l.Contains(']')));
+        // The oldest page: from the first message to GetSensor2's port; Roadsense's comes next.
+        pane.WaitUntil(s => !s.Contains("Roadsense") && s.Split('\n').FirstOrDefault(l => l.Contains(']'), "").Contains("ADMA device added"), "the log to scroll up");
         pane.Keys("Down", "Down", "Down", "Down", "Down");
         pane.WaitFor("port 47107 of GnssRaw");
     }
