@@ -1,4 +1,5 @@
 using Xunit;
+using static EthernetLoggerCLI.Tests.LoggerApp;
 
 namespace EthernetLoggerCLI.Tests;
 
@@ -8,13 +9,6 @@ namespace EthernetLoggerCLI.Tests;
 /// </summary>
 public class DeviceTests
 {
-    /// <summary>The device cells of the overview row with this label.</summary>
-    private static string[] Cells(string screen, string label)
-    {
-        string? line = screen.Split('\n').FirstOrDefault(l => l.Split('│')[0].Trim() == label);
-        return line == null ? [] : line.Split('│').Skip(1).Select(c => c.Trim()).ToArray();
-    }
-
     private static int Received(string screen, string label, int column = 0)
     {
         string[] cells = Cells(screen, label);

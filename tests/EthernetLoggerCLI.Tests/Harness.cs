@@ -101,6 +101,18 @@ internal sealed class LoggerApp : IDisposable
         Pane.WaitUntil(_ => Pane.Screen(true).Split('\n')[1] != recordState, "the record state to blink");
     }
 
+    /// <summary>The device cells of the overview row with this label; none when the row is not shown.</summary>
+    public static string[] Cells(string screen, string label)
+    {
+        string? line = screen.Split('\n').FirstOrDefault(l => l.Split('│')[0].Trim() == label);
+        return line == null ? [] : line.Split('│').Skip(1).Select(c => c.Trim()).ToArray();
+    }
+
+    public static bool HasColumn(string screen, string ip)
+    {
+        return Cells(screen, "IP").Contains(ip);
+    }
+
     /// <summary>Adds a device through F2 and waits for its column.</summary>
     public void AddDevice(string ip)
     {
@@ -108,7 +120,7 @@ internal sealed class LoggerApp : IDisposable
         Pane.WaitFor("ADMA IP:");
         Pane.Type(ip);
         Pane.Keys("Enter");
-        Pane.WaitUntil(s => s.Split('\n').Any(l => l.Contains("IP│") && l.Contains(ip)), $"a column for {ip}");
+        Pane.WaitUntil(s => HasColumn(s, ip), $"a column for {ip}");
     }
 
     /// <summary>Quits with F8 and waits until the program has ended.</summary>

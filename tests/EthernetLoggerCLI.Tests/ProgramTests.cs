@@ -1,5 +1,6 @@
 using System.Text.Json.Nodes;
 using Xunit;
+using static EthernetLoggerCLI.Tests.LoggerApp;
 
 namespace EthernetLoggerCLI.Tests;
 
@@ -8,11 +9,6 @@ namespace EthernetLoggerCLI.Tests;
 /// </summary>
 public class ProgramTests
 {
-    private static bool HasColumn(string screen, string ip)
-    {
-        return screen.Split('\n').Any(l => l.Contains("IP│") && l.Contains(ip));
-    }
-
     [Fact]
     public void StartShowsBannerEmptyPageAndRibbon()
     {

@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using Xunit;
+using static EthernetLoggerCLI.Tests.LoggerApp;
 
 namespace EthernetLoggerCLI.Tests;
 
@@ -12,8 +13,7 @@ public class RecordingTests
 
     private static int Written(string screen, string label)
     {
-        string? line = screen.Split('\n').FirstOrDefault(l => l.Split('│')[0].Trim() == label);
-        string[] counts = line?.Split('│')[1].Trim().Split('/') ?? [];
+        string[] counts = Cells(screen, label).FirstOrDefault("").Split('/');
         return counts.Length == 2 ? int.Parse(counts[1]) : -1;
     }
 
