@@ -92,7 +92,7 @@ namespace LoggerEngine
         public ConfigurationSaveOperations(ApplicationType application, DAQOperations daqOperations)
         {
             _daqOperations = daqOperations;
-            string folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
             ConfigurationFile = new FileInfo(Path.Combine(folder, "LoggerEngine", application.ToString(), "Configuration.json"));
         }
 

@@ -75,13 +75,13 @@ public class ProgramTests
     [Fact]
     public void DevicesAndTheBasePathOfTheFileComeBackAfterARestart()
     {
-        string configHome;
+        // A configuration folder that is not there yet: the program makes it.
+        string configHome = Path.Combine(Directory.CreateTempSubdirectory("etl-config").FullName, "new");
         string configFile;
-        using (var app = new LoggerApp())
+        using (var app = new LoggerApp(configHome: configHome))
         {
             app.AddDevice("127.0.0.1");
             app.Quit();
-            configHome = app.ConfigHome;
             configFile = app.ConfigFile;
         }
         string basePath = Path.Combine(Path.GetTempPath(), "etl-records");
