@@ -465,16 +465,16 @@ namespace EthernetLoggerCLI.Pages
                 Justify.Center)}[/]"));
 
             List<IRenderable> _allRowsSerialNumber = _allRows[RowValues.SerialNumber];
-            _allRowsSerialNumber.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsSerialNumber.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{Markup.Escape(GUIHelper.GenerateTextWithSpaces(
                 admaVM.ADMASerialNumber, 
                 COLUMN_DEVICE_WIDTH, 
-                Justify.Center)}[/]"));
+                Justify.Center))}[/]"));
 
             List<IRenderable> _allRowsAlias = _allRows[RowValues.Alias];
-            _allRowsAlias.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRowsAlias.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{Markup.Escape(GUIHelper.GenerateTextWithSpaces(
                 admaVM.Alias, 
                 COLUMN_DEVICE_WIDTH, 
-                Justify.Center)}[/]"));
+                Justify.Center))}[/]"));
 
             List<IRenderable> _allRowsADMAStateHeader = _allRows[RowValues.ADMAStateHeader];
             _allRowsADMAStateHeader.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
@@ -761,8 +761,9 @@ namespace EthernetLoggerCLI.Pages
 
             AnsiConsole.Write(noDevicePanel);
 
-            // Unlike the table path, this fill count has no +1.
-            int cursorCalcSingle = StopPositionHeight - Console.CursorTop;
+            // Plus one, as on the table path, because the blank fill covers StopPositionHeight
+            // itself.
+            int cursorCalcSingle = StopPositionHeight - Console.CursorTop + 1;
             cursorCalcSingle = cursorCalcSingle < 0 ? 0 : cursorCalcSingle;
             GUIHelper.BlockFillUp(cursorCalcSingle, AvailableWidth);
         }
@@ -927,7 +928,7 @@ namespace EthernetLoggerCLI.Pages
             {
                 Border = BoxBorder.None,
                 Padding = new Padding(0, 0, 0, 0),
-                Width = COLUMN_DESCRIPTION_WIDTH
+                Width = COLUMN_DEVICE_WIDTH
             };
         }
 
@@ -986,6 +987,9 @@ namespace EthernetLoggerCLI.Pages
             {
                 if (disposing)
                 {
+                    _daqOperations.DeviceOperations.DeviceAdded -= DeviceOperations_DeviceAdded;
+                    _daqOperations.DeviceOperations.DeviceRemoved -= DeviceOperations_DeviceRemoved;
+                    _mainFrame.LoggerEngine.ApplicationConfiguration.SaveOperations.ConfigurationLoaded -= ApplicationConfigurationSaveOperations_ConfigurationLoaded;
                     _admaViewModels.ForEach(vm => vm.Dispose());
                 }
 

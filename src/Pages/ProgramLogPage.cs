@@ -15,8 +15,8 @@ namespace EthernetLoggerCLI.Pages
         public ProgramLogPage(MainFrame mainFrame) : base(mainFrame) { }
 
         /// <summary>
-        /// The lock is static, so every instance shares it. Only Add takes the lock; drawing reads
-        /// the list without it.
+        /// The lock is static, so every instance shares it. Add takes the lock, and drawing reads
+        /// a copy of the list taken under it.
         /// </summary>
         private static object _lockOBJ = new object();
 
@@ -110,12 +110,19 @@ namespace EthernetLoggerCLI.Pages
             int indexLastPageMessages = 0;
             if (_pageFull) indexLastPageMessages = _offsetMessage;
 
+            // Logger threads add messages while this draws, so this frame reads a copy.
+            List<LogMessage> messages;
+            lock (_lockOBJ)
+            {
+                messages = [.. _messages];
+            }
+
             // Walks from the newest message backwards and skips _offsetMessage messages. Lines are
             // gathered newest-first until the height limit is reached.
-            int i = _messages.Count - 1 - indexLastPageMessages;
+            int i = messages.Count - 1 - indexLastPageMessages;
             while (i >= 0)
             {
-                LogMessage message = _messages[i];
+                LogMessage message = messages[i];
 
                 bool firstIteration = false;
                 int index = 0;
@@ -124,10 +131,6 @@ namespace EthernetLoggerCLI.Pages
                 foreach (string text in message.Text.Split("\r\n"))
                 {
                     string inputString = text;
-                    // Brackets are doubled so that Spectre.Console shows the log text as plain
-                    // text and does not read it as markup.
-                    inputString = inputString.Replace("[", "[[");
-                    inputString = inputString.Replace("]", "]]");
 
                     Markup logMessage = null;
                     var timestamp = message.Timestamp;
@@ -136,13 +139,19 @@ namespace EthernetLoggerCLI.Pages
                     string totalMessage = timeSender + message.Sender + " " + inputString;
 
                     // Long rows are cut and "..." is appended so that each row keeps to a single
-                    // console line.
+                    // console line. When the timestamp and sender alone are too wide, only "..."
+                    // is left.
                     if (totalMessage.Length - 2 > availableWidth)
                     {
-                        int diffBack = availableWidth - totalMessage.Length - 2 - 4; //4 -> ...
-                        inputString = inputString.Substring(0, inputString.Length + diffBack);
+                        int diffBack = availableWidth - (totalMessage.Length - 2) - 4; //4 -> ...
+                        inputString = inputString.Substring(0, Math.Max(0, inputString.Length + diffBack));
                         inputString = inputString + "...";
                     }
+                    // Brackets are doubled after the cut, so that no cut splits a pair, and
+                    // Spectre.Console shows the log text as plain text and does not read it as
+                    // markup.
+                    inputString = inputString.Replace("[", "[[");
+                    inputString = inputString.Replace("]", "]]");
 
                     if (firstIteration == false)
                     {

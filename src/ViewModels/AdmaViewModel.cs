@@ -693,8 +693,8 @@ namespace EthernetLoggerCLI.ViewModels
         #region Destructor
 
         /// <summary>
-        /// Only the data callback handle is released; the settings event subscription stays
-        /// attached to the device.
+        /// Releases the data callback handle and the settings event subscription, so the device
+        /// no longer calls into a disposed view model.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -704,6 +704,7 @@ namespace EthernetLoggerCLI.ViewModels
                 {
                     // free managed resources
                     _admaNETLinkDisposable?.Dispose();
+                    _adma.DeviceSettingsLoaded -= Adma_DeviceSettingsLoaded;
 
                 }
 

@@ -75,6 +75,11 @@ public class ControlTests
         Assert.Null(ribbon.SubMenu);
         Assert.True(ribbon.RightArrowPressed());
         Assert.Same(view, ribbon.CurrentSelected);
+
+        // A single item wider than the row is still drawn.
+        var single = new MenuRibbon(null!);
+        single.AddMenuItem(record);
+        Assert.Contains("(F1) Start Record", Draw(single, 10, 0));
     }
 
     [Fact]
@@ -134,6 +139,17 @@ public class ControlTests
         Assert.Equal(lines[0].IndexOf("first"), lines[1].IndexOf("second"));
         Assert.EndsWith("...", lines[1]);
         Assert.True(lines[1].Length <= 60);
+
+        // Brackets are cut at any place without breaking the markup (one of the two cuts falls
+        // inside a doubled pair when brackets are doubled first); a sender wider than the row
+        // leaves "...".
+        page = new ProgramLogPage(null!);
+        page.Add(new LogMessage { Text = new string('[', 80), Type = MessageType.ERROR });
+        page.Add(new LogMessage { Text = "x" + new string(']', 80), Type = MessageType.ERROR });
+        page.Add(new LogMessage { Sender = new string('s', 80), Text = "short", Type = MessageType.ERROR });
+        lines = LogLines(Draw(page, 60, 5));
+        Assert.Equal(3, lines.Length);
+        Assert.All(lines, l => Assert.True(l.EndsWith("...") && l.Length <= 60));
     }
 
     [Fact]

@@ -53,13 +53,13 @@ public class DeviceTests
     public void LoadADMACfgLoadsTwoDevicesWhileTheSecondsPortsAreTaken()
     {
         using var first = new StandIn("127.0.0.1", "42123", "CarOne");
-        using var second = new StandIn("127.0.0.2", "17001", "CarTwo");
+        using var second = new StandIn("127.0.0.2", "17001", "Car[Two]");
         using var app = new LoggerApp(devices: ["127.0.0.1", "127.0.0.2"]);
         app.Pane.Keys("F4");
         app.Pane.WaitFor("Loading");
         string screen = app.Pane.WaitUntil(s => s.Split("ADMA-G").Length == 3 && Cells(s, "GNSS Raw").ElementAtOrDefault(1) == "UDP Port already in use!", "both device types");
         Assert.Equal(["42-123", "17-001"], Cells(screen, "Serial Number"));
-        Assert.Equal(["CarOne", "CarTwo"], Cells(screen, "Alias"));
+        Assert.Equal(["CarOne", "Car[Two]"], Cells(screen, "Alias"));
         foreach (string row in new[] { "ADMAnet", "AddOn Braking", "Delta Target 5", "GNSS Raw" })
         {
             Assert.Equal("UDP Port already in use!", Cells(screen, row)[1]);

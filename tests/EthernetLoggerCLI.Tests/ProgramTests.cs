@@ -56,6 +56,8 @@ public class ProgramTests
         pane.Type("127.0.0");
         pane.WaitFor("ADMA IP: 127.0.0");
         Assert.Contains("38;5;9m 127.0.0", pane.Screen(true));
+        // A short form parses, but is red and keeps the prompt open too.
+        pane.Keys("Enter");
         pane.Type(".");
         pane.Keys("Enter");
         pane.Type("1");

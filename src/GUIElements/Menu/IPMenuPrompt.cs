@@ -29,6 +29,7 @@ public class IPMenuPrompt : MenuPrompt {
 		if(_userInput == string.Empty) {
 			if(_index != -1) {
 				AnsiConsole.Write(new Markup($"{_userText} [{GeneSysColors.HexLime}]{_commonIPs[_index]}[/]"));
+				GUIHelper.LineFillUp(AvailableWidth - Console.GetCursorPosition().Left);
 			} else {
 				AnsiConsole.Write(new Markup(_userText));
 				GUIHelper.LineFillUp(AvailableWidth - Console.GetCursorPosition().Left);
@@ -61,11 +62,11 @@ public class IPMenuPrompt : MenuPrompt {
 
 	/// <summary>
 	/// Returns true even for an invalid address; the prompt then stays open because TaskDone stays
-	/// false.
+	/// false. Typed text needs four parts, as Refresh shows it.
 	/// </summary>
 	public override bool EnterPressed() {
 		IPAddress? iPAddress = getIPAddress();
-		if(iPAddress != null) {
+		if(iPAddress != null && (_index != -1 || _userInput.Count(c => c == '.') == 3)) {
 			((AdmaDevice)_mainFrame.LoggerEngine.DAQOperations.DeviceOperations.AddDevice(GeneSys.DeviceType.ADMA)!).DefaultIP = iPAddress;
 			_mainFrame.LoggerEngine.ApplicationConfiguration.SaveOperations.Save(true);
 			_userInput = string.Empty;

@@ -145,8 +145,8 @@ public class MenuRibbon : SubMenuElement {
 			setCurrentSelected();
 		}
 
-		if(CurrentSelected!.UseShortCut && CurrentSelected.Opened) {
-			if(CurrentSelected!.ShortCut == fKey) {
+		if(CurrentSelected!.Opened) {
+			if(CurrentSelected!.UseShortCut && CurrentSelected!.ShortCut == fKey) {
 				return EnterPressed();
 			}
 			return true;
@@ -205,6 +205,10 @@ public class MenuRibbon : SubMenuElement {
 						drawBuffer = genMenuRibbon(itemsToDraw, AvailableWidth, false, true);
 						break;
 					}
+				}
+				// A single item has nothing to its right, so the buffer is still unset.
+				if(drawBuffer == null!) {
+					drawBuffer = genMenuRibbon(itemsToDraw, AvailableWidth, false, false);
 				}
 			} else {
 				// Starts with the selected item and its left neighbour, fills rightwards, then
@@ -275,9 +279,7 @@ public class MenuRibbon : SubMenuElement {
 		if(selectedItems.Count == 1) {
 			CurrentSelected = selectedItems[0];
 		} else {
-			// Every lambda returns false, so All stops after the first item; only that item is
-			// cleared here.
-			_items.All<IMenuItem>((IMenuItem i) => { return i.Selected = false; });
+			_items.ForEach((IMenuItem i) => { i.Selected = false; });
 			_items[0].Selected = true;
 			CurrentSelected = _items[0];
 		}
