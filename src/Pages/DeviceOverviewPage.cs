@@ -458,41 +458,34 @@ namespace EthernetLoggerCLI.Pages
         /// </summary>
         private void fillRowsData(AdmaViewModel admaVM)
         {
-            List<IRenderable> _allRowsIP = _allRows[RowValues.IP];
-            _allRowsIP.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRows[RowValues.IP].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 $"{admaVM.DefaultIP}", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
-            List<IRenderable> _allRowsSerialNumber = _allRows[RowValues.SerialNumber];
-            _allRowsSerialNumber.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{Markup.Escape(GUIHelper.GenerateTextWithSpaces(
+            _allRows[RowValues.SerialNumber].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{Markup.Escape(GUIHelper.GenerateTextWithSpaces(
                 admaVM.ADMASerialNumber, 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center))}[/]"));
 
-            List<IRenderable> _allRowsAlias = _allRows[RowValues.Alias];
-            _allRowsAlias.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{Markup.Escape(GUIHelper.GenerateTextWithSpaces(
+            _allRows[RowValues.Alias].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{Markup.Escape(GUIHelper.GenerateTextWithSpaces(
                 admaVM.Alias, 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center))}[/]"));
 
-            List<IRenderable> _allRowsADMAStateHeader = _allRows[RowValues.ADMAStateHeader];
-            _allRowsADMAStateHeader.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRows[RowValues.ADMAStateHeader].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 string.Empty, 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
-            List<IRenderable> _allRowsTimeAdjusted = _allRows[RowValues.TimeAdjusted];
-            _allRowsTimeAdjusted.Add(generateTimeAdjusted(admaVM.TimeAdjusted));
+            _allRows[RowValues.TimeAdjusted].Add(generateTimeAdjusted(admaVM.TimeAdjusted));
 
-            List<IRenderable> _allRowsTimeSinceInit = _allRows[RowValues.TimeSinceInit];
-            _allRowsTimeSinceInit.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRows[RowValues.TimeSinceInit].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 $"{admaVM.TimeSinceInit}", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
-            List<IRenderable> _allRowsADMACounter = _allRows[RowValues.ADMACounter];
-            _allRowsADMACounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRows[RowValues.ADMACounter].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 $"{admaVM.ADMASampleCounter}", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
@@ -501,34 +494,29 @@ namespace EthernetLoggerCLI.Pages
             _allRows[RowValues.GNSSHWState].Add(generateHWState(admaVM.GNSSHWState));
             _allRows[RowValues.GNSSMode].Add(generateGNSSMode(admaVM.GNSSSolution));
 
-            List<IRenderable> _allRowsSats = _allRows[RowValues.Sats];
-            _allRowsSats.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRows[RowValues.Sats].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 $"{admaVM.SatsUsed}/{admaVM.SatsVisible}", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
-            List<IRenderable> _allRowsDualSats = _allRows[RowValues.DualSats];
-            _allRowsDualSats.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRows[RowValues.DualSats].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 $"{admaVM.DualSatsUsed}/{admaVM.DualSatsVisible}", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
 
-            List<IRenderable> _allRowsDAge = _allRows[RowValues.DAge];
-            _allRowsDAge.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRows[RowValues.DAge].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 admaVM.DAGE.ToString(), 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
-            List<IRenderable> _allRowsStandstill = _allRows[RowValues.Standstill];
-            _allRowsStandstill.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRows[RowValues.Standstill].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 admaVM.Standstill.ToString(), 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
 
             _allRows[RowValues.KalmanFilterValues].Add(generateKalmanfilter(admaVM));
-            List<IRenderable> _allRowsPackageCounterHeader = _allRows[RowValues.PackageCounterHeader];
-            _allRowsPackageCounterHeader.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+            _allRows[RowValues.PackageCounterHeader].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                 "Received/Written", 
                 COLUMN_DEVICE_WIDTH, 
                 Justify.Center)}[/]"));
@@ -537,16 +525,14 @@ namespace EthernetLoggerCLI.Pages
             // counters, never both.
             if (admaVM.IsADMAnetUDPPortOccupied)
             {
-                List<IRenderable> _allRowsADMAnetPackageCounter = _allRows[RowValues.ADMAnetDataCounter];
-                _allRowsADMAnetPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.ADMAnetDataCounter].Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                    "UDP Port already in use!",
                    COLUMN_DEVICE_WIDTH,
                    Justify.Center)}[/]"));
             }
             else
             {
-                List<IRenderable> _allRowsADMAnetPackageCounter = _allRows[RowValues.ADMAnetDataCounter];
-                _allRowsADMAnetPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.ADMAnetDataCounter].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountADMAnet}/{admaVM.PackageCountADMAnetWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -555,16 +541,14 @@ namespace EthernetLoggerCLI.Pages
 
             if (admaVM.IsAddOnBrakingUDPPortOccupied)
             {
-                List<IRenderable> _allRowsAddOnBrakingPackageCounter = _allRows[RowValues.AddOnBrakingDataCounter];
-                _allRowsAddOnBrakingPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.AddOnBrakingDataCounter].Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
             }
             else
             {
-                List<IRenderable> _allRowsAddOnBrakingPackageCounter = _allRows[RowValues.AddOnBrakingDataCounter];
-                _allRowsAddOnBrakingPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.AddOnBrakingDataCounter].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnBraking}/{admaVM.PackageCountAddOnBrakingWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -572,16 +556,14 @@ namespace EthernetLoggerCLI.Pages
 
             if (admaVM.IsAddOnDeltaUDPPortOccupied)
             {
-                List<IRenderable> _allRowsDeltaPackageCounter = _allRows[RowValues.DeltaDataCounter];
-                _allRowsDeltaPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.DeltaDataCounter].Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
             }
             else
             {
-                List<IRenderable> _allRowsDeltaPackageCounter = _allRows[RowValues.DeltaDataCounter];
-                _allRowsDeltaPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.DeltaDataCounter].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnDelta}/{admaVM.PackageCountAddOnDeltaWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -591,64 +573,54 @@ namespace EthernetLoggerCLI.Pages
             // conflict together.
             if (admaVM.IsAddOnDeltaMultiUDPPortOccupied)
             {
-                List<IRenderable> _allRowsDeltaTarget1PackageCounter = _allRows[RowValues.DeltaDataCounterTarget1];
-                _allRowsDeltaTarget1PackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.DeltaDataCounterTarget1].Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
-                List<IRenderable> _allRowsDeltaTarget2PackageCounter = _allRows[RowValues.DeltaDataCounterTarget2];
-                _allRowsDeltaTarget2PackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.DeltaDataCounterTarget2].Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
-                List<IRenderable> _allRowsDeltaTarget3PackageCounter = _allRows[RowValues.DeltaDataCounterTarget3];
-                _allRowsDeltaTarget3PackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.DeltaDataCounterTarget3].Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
-                List<IRenderable> _allRowsDeltaTarget4PackageCounter = _allRows[RowValues.DeltaDataCounterTarget4];
-                _allRowsDeltaTarget4PackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.DeltaDataCounterTarget4].Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
-                List<IRenderable> _allRowsDeltaTarget5PackageCounter = _allRows[RowValues.DeltaDataCounterTarget5];
-                _allRowsDeltaTarget5PackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.DeltaDataCounterTarget5].Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
             }
             else
             {
-                List<IRenderable> _allRowsDeltaTarget1PackageCounter = _allRows[RowValues.DeltaDataCounterTarget1];
-                _allRowsDeltaTarget1PackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.DeltaDataCounterTarget1].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnDeltaTarget1}/{admaVM.PackageCountAddOnDeltaTarget1Written}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
-                List<IRenderable> _allRowsDeltaTarget2PackageCounter = _allRows[RowValues.DeltaDataCounterTarget2];
-                _allRowsDeltaTarget2PackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.DeltaDataCounterTarget2].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnDeltaTarget2}/{admaVM.PackageCountAddOnDeltaTarget2Written}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
-                List<IRenderable> _allRowsDeltaTarget3PackageCounter = _allRows[RowValues.DeltaDataCounterTarget3];
-                _allRowsDeltaTarget3PackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.DeltaDataCounterTarget3].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnDeltaTarget3}/{admaVM.PackageCountAddOnDeltaTarget3Written}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
-                List<IRenderable> _allRowsDeltaTarget4PackageCounter = _allRows[RowValues.DeltaDataCounterTarget4];
-                _allRowsDeltaTarget4PackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.DeltaDataCounterTarget4].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnDeltaTarget4}/{admaVM.PackageCountAddOnDeltaTarget4Written}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
 
-                List<IRenderable> _allRowsDeltaTarget5PackageCounter = _allRows[RowValues.DeltaDataCounterTarget5];
-                _allRowsDeltaTarget5PackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.DeltaDataCounterTarget5].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnDeltaTarget5}/{admaVM.PackageCountAddOnDeltaTarget5Written}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -657,16 +629,14 @@ namespace EthernetLoggerCLI.Pages
 
             if (admaVM.IsAddOnLatDevUDPPortOccupied)
             {
-                List<IRenderable> _allRowsLatDevPackageCounter = _allRows[RowValues.AddOnLatDevCounter];
-                _allRowsLatDevPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.AddOnLatDevCounter].Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
             }
             else
             {
-                List<IRenderable> _allRowsLatDevPackageCounter = _allRows[RowValues.AddOnLatDevCounter];
-                _allRowsLatDevPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.AddOnLatDevCounter].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountAddOnLatDev}/{admaVM.PackageCountAddOnLatDevWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -674,16 +644,14 @@ namespace EthernetLoggerCLI.Pages
 
             if (admaVM.IsTargetDataUDPPortOccupied)
             {
-                List<IRenderable> _allRowsTargetDataPackageCounter = _allRows[RowValues.TargetDataCounter];
-                _allRowsTargetDataPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.TargetDataCounter].Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
             }
             else
             {
-                List<IRenderable> _allRowsTargetDataPackageCounter = _allRows[RowValues.TargetDataCounter];
-                _allRowsTargetDataPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.TargetDataCounter].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountTargetData}/{admaVM.PackageCountTargetDataWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -691,16 +659,14 @@ namespace EthernetLoggerCLI.Pages
 
             if (admaVM.IsSRDataUDPPortOccupied)
             {
-                List<IRenderable> _allRowsSRDataPackageCounter = _allRows[RowValues.SRDataCounter];
-                _allRowsSRDataPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.SRDataCounter].Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
             }
             else
             {
-                List<IRenderable> _allRowsSRDataPackageCounter = _allRows[RowValues.SRDataCounter];
-                _allRowsSRDataPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.SRDataCounter].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountSRData}/{admaVM.PackageCountSRDataWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
@@ -708,16 +674,14 @@ namespace EthernetLoggerCLI.Pages
 
             if (admaVM.IsGNSSRawDataUDPPortOccupied)
             {
-                List<IRenderable> _allRowsGNSSRawDataPackageCounter = _allRows[RowValues.GNSSRawDataCounter];
-                _allRowsGNSSRawDataPackageCounter.Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.GNSSRawDataCounter].Add(new Markup($"[{GeneSysColors.HexRed} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     "UDP Port already in use!",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
             }
             else
             {
-                List<IRenderable> _allRowsGNSSRawDataPackageCounter = _allRows[RowValues.GNSSRawDataCounter];
-                _allRowsGNSSRawDataPackageCounter.Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
+                _allRows[RowValues.GNSSRawDataCounter].Add(new Markup($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]{GUIHelper.GenerateTextWithSpaces(
                     $"{admaVM.PackageCountGNSSRawData}/{admaVM.PackageCountGNSSRawDataWritten}",
                     COLUMN_DEVICE_WIDTH,
                     Justify.Center)}[/]"));
