@@ -113,9 +113,7 @@ namespace EthernetLoggerCLI.ViewModels
         {
             get
             {
-                var datalink = _adma.GetDataLink(ADMADataLinkID.AdmaNet);
-
-                if ((datalink).LinkToDestinationState == ReceivingModuleState.Error)
+                if (_adma.GetDataLink(ADMADataLinkID.AdmaNet).LinkToDestinationState == ReceivingModuleState.Error)
                 {
                     return true;
                 }
@@ -163,9 +161,7 @@ namespace EthernetLoggerCLI.ViewModels
         {
             get
             {
-                var datalink = _adma.GetDataLink(ADMADataLinkID.PerSys);
-
-                if ((datalink).LinkToDestinationState == ReceivingModuleState.Error)
+                if (_adma.GetDataLink(ADMADataLinkID.PerSys).LinkToDestinationState == ReceivingModuleState.Error)
                 {
                     return true;
                 }
@@ -208,9 +204,7 @@ namespace EthernetLoggerCLI.ViewModels
         {
             get
             {
-                var datalink = _adma.GetDataLink(ADMADataLinkID.Drifta);
-
-                if ((datalink).LinkToDestinationState == ReceivingModuleState.Error)
+                if (_adma.GetDataLink(ADMADataLinkID.Drifta).LinkToDestinationState == ReceivingModuleState.Error)
                 {
                     return true;
                 }
@@ -253,9 +247,7 @@ namespace EthernetLoggerCLI.ViewModels
         {
             get
             {
-                var datalink = _adma.GetDataLink(ADMADataLinkID.DriftaMultiRecorder);
-
-                if ((datalink).LinkToDestinationState == ReceivingModuleState.Error)
+                if (_adma.GetDataLink(ADMADataLinkID.DriftaMultiRecorder).LinkToDestinationState == ReceivingModuleState.Error)
                 {
                     return true;
                 }
@@ -416,9 +408,7 @@ namespace EthernetLoggerCLI.ViewModels
         {
             get
             {
-                var datalink = _adma.GetDataLink(ADMADataLinkID.SpkProv);
-
-                if ((datalink).LinkToDestinationState == ReceivingModuleState.Error)
+                if (_adma.GetDataLink(ADMADataLinkID.SpkProv).LinkToDestinationState == ReceivingModuleState.Error)
                 {
                     return true;
                 }
@@ -461,9 +451,7 @@ namespace EthernetLoggerCLI.ViewModels
         {
             get
             {
-                var datalink = _adma.GetDataLink(ADMADataLinkID.GetSensor2);
-
-                if ((datalink).LinkToDestinationState == ReceivingModuleState.Error)
+                if (_adma.GetDataLink(ADMADataLinkID.GetSensor2).LinkToDestinationState == ReceivingModuleState.Error)
                 {
                     return true;
                 }
@@ -506,9 +494,7 @@ namespace EthernetLoggerCLI.ViewModels
         {
             get
             {
-                var datalink = _adma.GetDataLink(ADMADataLinkID.Roadsense);
-
-                if ((datalink).LinkToDestinationState == ReceivingModuleState.Error)
+                if (_adma.GetDataLink(ADMADataLinkID.Roadsense).LinkToDestinationState == ReceivingModuleState.Error)
                 {
                     return true;
                 }
@@ -551,9 +537,7 @@ namespace EthernetLoggerCLI.ViewModels
         {
             get
             {
-                var datalink = _adma.GetDataLink(ADMADataLinkID.GnssRaw);
-
-                if (datalink.LinkToDestinationState == ReceivingModuleState.Error)
+                if (_adma.GetDataLink(ADMADataLinkID.GnssRaw).LinkToDestinationState == ReceivingModuleState.Error)
                 {
                     return true;
                 }
@@ -591,9 +575,9 @@ namespace EthernetLoggerCLI.ViewModels
         }
         public HWState ADMAHWState => _adma.HWState.ADMAHWState;
         public HWState GNSSHWState => _adma.HWState.GNSSHWState;
-        public double KalmanSteady => _currentADMANetASample?.Contains(3292) == true ? (double)_currentADMANetASample.GetChannel(3292).Value : 0.0;
-        public double KalmanLat => _currentADMANetASample?.Contains(3290) == true ? (double)_currentADMANetASample.GetChannel(3290).Value : 0.0;
-        public double KalmanLong => _currentADMANetASample?.Contains(3291) == true ? (double)_currentADMANetASample.GetChannel(3291).Value : 0.0;
+        public double KalmanSteady => _currentADMANetASample?.Contains(3292) == true ? _currentADMANetASample.GetChannel(3292).Value : 0.0;
+        public double KalmanLat => _currentADMANetASample?.Contains(3290) == true ? _currentADMANetASample.GetChannel(3290).Value : 0.0;
+        public double KalmanLong => _currentADMANetASample?.Contains(3291) == true ? _currentADMANetASample.GetChannel(3291).Value : 0.0;
 
         #endregion
 
