@@ -51,12 +51,12 @@ namespace EthernetLoggerCLI
             AnsiConsole.Background = GeneSysColors.ColorBlack;
 
             var font = new FigletText("GeneSys").Centered();
-            var first = font.GetSegments(AnsiConsole.Console).ToList();
+            var segments = font.GetSegments(AnsiConsole.Console).ToList();
             // Uses the figlet text only if it renders as a single segment; otherwise falls back to
             // plain centered text.
-            if (first.Count == 1)
+            if (segments.Count == 1)
             {
-                AnsiConsole.Write(new Markup(first[0].Text, new Style(GeneSysColors.ColorLightBlue, GeneSysColors.ColorBlack)));
+                AnsiConsole.Write(new Markup(segments[0].Text, new Style(GeneSysColors.ColorLightBlue, GeneSysColors.ColorBlack)));
             }
             else
             {

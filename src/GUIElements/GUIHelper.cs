@@ -52,7 +52,7 @@ namespace EthernetLoggerCLI.GUIElements
                     return text + new string(' ', diff);
                 case Justify.Right:
                     return new string(' ', diff) + text;
-                        case Justify.Center:
+                case Justify.Center:
                     int anzLeft;
                     int anzRight;
                     if (diff%2 == 0)

@@ -19,17 +19,17 @@ namespace EthernetLoggerCLI.GUIElements
         public string ProgramName { get; private set; } = string.Empty;
         public Version ProgramVersion { get; private set; } = new Version("0.0.0.0");
 
-        public ProgramBanner(MainFrame _mainFrame) : base(_mainFrame)
+        public ProgramBanner(MainFrame mainFrame) : base(mainFrame)
         {
             // The name is only set for the CLI application type. For any other type it stays empty.
-            if (_mainFrame.LoggerEngine.Enviroment.Application == GeneSys.ApplicationType.CLI)
+            if (mainFrame.LoggerEngine.Enviroment.Application == GeneSys.ApplicationType.CLI)
             {
                 ProgramName = "ADMA Data Logger CLI";
             }
 
-            ProgramVersion = _mainFrame.LoggerEngine.Enviroment.ApplicationVersion;
+            ProgramVersion = mainFrame.LoggerEngine.Enviroment.ApplicationVersion;
 
-            _loggerEngine = _mainFrame.LoggerEngine;
+            _loggerEngine = mainFrame.LoggerEngine;
             _daqOperations = _loggerEngine.DAQOperations;
         }
 
@@ -148,7 +148,7 @@ namespace EthernetLoggerCLI.GUIElements
 
             // Only the text of the first segment Spectre produces is shown, so the styles set here
             // are not what colours the output. A null path is shown as empty.
-            var col = new TextPath(_daqOperations.RecorderOperations.GlobalFilePathConfiguration.BasePath ?? "")
+            var basePath = new TextPath(_daqOperations.RecorderOperations.GlobalFilePathConfiguration.BasePath ?? "")
             {
                 RootStyle = new Style(GeneSysColors.ColorLightBlue, GeneSysColors.ColorBlack),
                 SeparatorStyle = new Style(GeneSysColors.ColorLightBlue, GeneSysColors.ColorBlack),
@@ -158,7 +158,7 @@ namespace EthernetLoggerCLI.GUIElements
 
             // Pads the path with spaces to the end of the row so it overwrites the previous
             // contents.
-            AnsiConsole.Write(new Markup(GUIHelper.GenerateTextWithSpaces(col, AvailableWidth - Console.CursorLeft, Justify.Left), new Style(GeneSysColors.ColorLightBlue, GeneSysColors.ColorBlack)));
+            AnsiConsole.Write(new Markup(GUIHelper.GenerateTextWithSpaces(basePath, AvailableWidth - Console.CursorLeft, Justify.Left), new Style(GeneSysColors.ColorLightBlue, GeneSysColors.ColorBlack)));
         }
     }
 }

@@ -133,8 +133,7 @@ namespace EthernetLoggerCLI.Pages
                     string inputString = text;
 
                     Markup logMessage = null;
-                    var timestamp = message.Timestamp;
-                    string timeSender = $"[[{timestamp}]]";
+                    string timeSender = $"[[{message.Timestamp}]]";
 
                     string totalMessage = timeSender + message.Sender + " " + inputString;
 

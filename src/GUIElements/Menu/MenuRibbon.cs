@@ -326,7 +326,6 @@ public class MenuRibbon : SubMenuElement {
 			markupBuilder.Append($"[{GeneSysColors.HexLightBlue} on {GeneSysColors.HexBlack}]| >[/]");
 		}
 
-		Markup markup = new Markup(markupBuilder.ToString());
-		return markup;
+		return new Markup(markupBuilder.ToString());
 	}
 }
